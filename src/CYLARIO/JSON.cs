@@ -166,17 +166,16 @@ namespace CYLARIO
                 switch (c)
                 {
                     case '\\': sb.Append("\\\\"); continue;
-                    // These cases append two backslashes followed by the letter. "\n" becomes the
-                    // four characters \\n, not the two-character JSON escape \n.
-                    case '\b': sb.Append("\\\\b"); continue;
-                    case '\a': sb.Append("\\\\a"); continue;
-                    case '\f': sb.Append("\\\\f"); continue;
-                    case '\r': sb.Append("\\\\r"); continue;
-                    case '\n': sb.Append("\\\\n"); continue;
-                    case '\0': sb.Append("\\\\0"); continue;
-                    case '\t': sb.Append("\\\\t"); continue;
-                    case '\'': sb.Append("\\\\'"); continue;
-                    case '"': sb.Append("\\\\\""); continue;
+                    // One backslash and the letter, the escapes that ReadString reads back.
+                    case '\b': sb.Append("\\b"); continue;
+                    case '\a': sb.Append("\\a"); continue;
+                    case '\f': sb.Append("\\f"); continue;
+                    case '\r': sb.Append("\\r"); continue;
+                    case '\n': sb.Append("\\n"); continue;
+                    case '\0': sb.Append("\\0"); continue;
+                    case '\t': sb.Append("\\t"); continue;
+                    case '\'': sb.Append("\\'"); continue;
+                    case '"': sb.Append("\\\""); continue;
                 }
                 sb.Append(c);
             }

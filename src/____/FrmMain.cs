@@ -280,6 +280,7 @@ namespace 升级程序
 
         private void WcHttp_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
+            ((WebClient)sender).DownloadProgressChanged -= WcHttp_DownloadProgressChanged;//完成后不再计入迟到的进度
             File.WriteAllBytes(TempFile, e.Result);//创建文件 并将指定字节写入
             this.ThisLength += TempLength;
             this.XArr_Index++;
