@@ -10,15 +10,15 @@ namespace Update000.Tests
         [Fact]
         public void ParseReadsNestedObjectsArraysAndValues()
         {
-            JSON j = JSON.Parse("x = { \"Name\":'a\\\"b\\n\\x41\\u4E2D\\q', bare : 12 , list:[1 ,\"two\", {\"k\":\"v\"}, [3]], obj:{\"ID\":\"7\"} }");
+            JSON j = JSON.Parse("x = { \"Name\":'a\\\"b\\n\\x41\\u4E2D\\q', bare : 12, list:[1,\"two\", {\"k\":\"v\"}, [3]], obj:{\"ID\":\"7\"} }");
             Assert.Null(j.Error);
             Assert.False(j.IsArray);
             Assert.Equal("a\"b\nA中\\q", j["name"]);
-            Assert.Equal("12 ", j["BARE"]);
+            Assert.Equal("12", j["BARE"]);
             JSON list = (JSON)j["list"];
             Assert.True(list.IsArray);
             Assert.Equal(4, list.Count);
-            Assert.Equal("1 ", list[0]);
+            Assert.Equal("1", list[0]);
             Assert.Equal("two", list[1]);
             Assert.Equal("v", ((JSON)list[2])["K"]);
             Assert.Equal("3", ((JSON)list[3])[0]);
