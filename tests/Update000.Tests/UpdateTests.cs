@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using CYLARIO;
@@ -29,7 +28,7 @@ namespace Update000.Tests
             free.Start();
             Url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
             free.Stop();
-            Server = Mono(Path.Combine(Bin, "UpdateServer.exe"), ServerDir + "\" \"" + Url);
+            Server = Mono(Path.Combine(Bin, "UpdateServer.exe"), ServerDir, Url);
             WaitFor(() => { try { new WebClient().DownloadString(Url); return true; } catch { return false; } });
         }
 
@@ -39,9 +38,9 @@ namespace Update000.Tests
             Directory.Delete(Root, true);
         }
 
-        static Process Mono(string exe, string args)
+        static Process Mono(string exe, params string[] args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + args + "\"");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + exe + "\" \"" + string.Join("\" \"", args) + "\"");
             psi.UseShellExecute = false;
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             return Process.Start(psi);
@@ -142,12 +141,12 @@ namespace Update000.Tests
             Assert.True(Holds("/a.txt", "new!"));
 
             File.Copy(Path.Combine(Bin, "UpdateServer.exe"), AppDir + "/lib.dll");
-            long length = new FileInfo(AppDir + "/lib.dll").Length;
-            Write(ServerDir, "/lib.dll", new string('x', (int)length), DateTime.Now);
-            form = Form("[{\"rawurl\":\"/lib.dll\",\"length\":" + length + ",\"last\":\"2000-01-01\",\"ver\":\"99.0\"}]");
+            string newLib = new string('x', (int)new FileInfo(AppDir + "/lib.dll").Length);
+            Write(ServerDir, "/lib.dll", newLib, DateTime.Now);
+            form = Form("[{\"rawurl\":\"/lib.dll\",\"length\":" + newLib.Length + ",\"last\":\"2000-01-01\",\"ver\":\"99.0\"}]");
             form.DoUpdateFile_Run();
             WaitFor(() => form.TimeRunIndex == 20);
-            Assert.True(Holds("/lib.dll", new string('x', (int)length)));
+            Assert.True(Holds("/lib.dll", newLib));
         }
 
         [Fact]
