@@ -98,7 +98,7 @@ namespace CYLARIO
         {
             get
             {
-                return true;
+                return this;
             }
         }
 
@@ -117,10 +117,9 @@ namespace CYLARIO
             // The value is matched by its lower-cased short type name. An unlisted numeric type,
             // such as byte, falls through to the quoted form at the end.
             String tn = v.GetType().Name.ToLower();
-            // String values are written without escaping. Embedded quotes or backslashes go out as
-            // they are unless the caller has already passed the text through ToJs.
+            // String values are escaped with ToJs, so embedded quotes or backslashes read back.
             if (tn == "string")
-                return "\"" + v + "\"";
+                return "\"" + ToJs((String)v) + "\"";
             else if (tn == "boolean")
                 return ((bool)v ? "true" : "false");
             else if (tn == "datetime")
@@ -133,9 +132,9 @@ namespace CYLARIO
                 tn == "int16" || tn == "uint32" ||
                 tn == "uint64" || tn == "uint16")
             {
-                // Numbers use the current culture's ToString, so a double can come out with a
-                // comma as the decimal separator under some cultures.
-                return v + String.Empty;
+                // Numbers use the invariant culture, so a double always has a dot as the decimal
+                // separator.
+                return Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture);
             }
             return "\"" + v + "\"";
         }
@@ -460,7 +459,7 @@ namespace CYLARIO
                         {
                             state = 2;
                             // Unquoted elements keep every character up to ',' or ']', including
-                            // inner spaces, and are stored as strings. Numbers and true, false or
+                            // inner spaces but not trailing ones, and are stored as strings. Numbers and true, false or
                             // null are never converted.
                             kb.Append(c);
                         }
@@ -493,13 +492,13 @@ namespace CYLARIO
                     {
                         if (c == ',') //读取结束
                         {
-                            ArrayData.Add(kb.ToString());
+                            ArrayData.Add(kb.ToString().TrimEnd());
                             kb.Clear();
                             state = 0;
                         }
                         else if (c == ']')//读取结束
                         {
-                            ArrayData.Add(kb.ToString());
+                            ArrayData.Add(kb.ToString().TrimEnd());
                             kb.Clear();
                             state = 0;
                             this.IEnd = i;
@@ -611,7 +610,7 @@ namespace CYLARIO
             {
                 List<SO> l = new List<SO>();
                 foreach (Object so in ArrayData)
-                    l.Add(new SO((l.Count + 1) + String.Empty, so));
+                    l.Add(new SO(l.Count + String.Empty, so));
                 return new SOEnumerator(l);
             }
             #endregion
@@ -857,14 +856,14 @@ namespace CYLARIO
                         //非字符串的值
                         if (c == ',')
                         {
-                            this[kb.ToString()] = vb.ToString();
+                            this[kb.ToString()] = vb.ToString().TrimEnd();
                             kb.Clear();
                             vb.Clear();
                             state = 0;
                         }
                         else if (c == '}')
                         {
-                            this[kb.ToString()] = vb.ToString();
+                            this[kb.ToString()] = vb.ToString().TrimEnd();
                             kb.Clear();
                             vb.Clear();
                             state = 0;
@@ -874,6 +873,11 @@ namespace CYLARIO
                         else
                             vb.Append(c);
                     }
+                }
+                // Reached only when the text ends before the closing '}'.
+                if (this.IEnd == 0)
+                {
+                    this.Error = "未能结束格式[" + iStart + "]" + Code.Substring(iStart);
                 }
             }
 
@@ -976,9 +980,9 @@ namespace CYLARIO
                 for (int i = 0; i < Data.Count; i++)
                 {
                     if (i > 0) vs.Append(",");
-                    // Keys are written without escaping and always in double quotes, whatever
+                    // Keys are escaped with ToJs and always written in double quotes, whatever
                     // quote they were read with.
-                    vs.Append("\"" + Data[i].Key + String.Empty + "\":" + JSON.GetJsonValue(Data[i].Value));
+                    vs.Append("\"" + JSON.ToJs(Data[i].Key) + "\":" + JSON.GetJsonValue(Data[i].Value));
                 }
                 return "{" + vs + "}";
             }

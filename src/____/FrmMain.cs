@@ -57,7 +57,12 @@ namespace 升级程序
                 using (System.Net.WebClient WcHttp = new System.Net.WebClient())
                 {
                     WcHttp.Encoding = System.Text.UTF8Encoding.UTF8;
-                    string s = WcHttp.DownloadString(Program.WebRoot);
+                    string s = null;
+                    try
+                    {
+                        s = WcHttp.DownloadString(Program.WebRoot);
+                    }
+                    catch { }//连不上服务器时 XArr 为空，报升级失败
                     this.XArr = JSON.Parse(s);
                 }
                 this.TimeRunIndex = 2;
@@ -68,7 +73,12 @@ namespace 升级程序
                 using (System.Net.WebClient WcHttp = new System.Net.WebClient())
                 {
                     WcHttp.Encoding = System.Text.UTF8Encoding.UTF8;
-                    string s = WcHttp.DownloadString(Program.WebRoot);
+                    string s = null;
+                    try
+                    {
+                        s = WcHttp.DownloadString(Program.WebRoot);
+                    }
+                    catch { }//连不上服务器时 XArr 为空，报升级失败
                     this.XArr = JSON.Parse(s);
                 }
                 this.PBar.Value = 8;
@@ -89,7 +99,7 @@ namespace 升级程序
                 }
                 else
                 {
-                    this.Text = this.BaseTitle + "升级失败，代码为1，请关闭重试";
+                    this.Text = this.NewTitle = this.BaseTitle + "升级失败，代码为1，请关闭重试";
                 }
             }
             else if (this.TimeRunIndex == 10)
@@ -223,7 +233,7 @@ namespace 升级程序
                 {
                     try
                     {
-                        if (Assembly.LoadFile(TempFile).GetName().Version < new Version(xRow["ver"]?.ToString() + string.Empty))
+                        if (AssemblyName.GetAssemblyName(TempFile).Version < new Version(xRow["ver"]?.ToString() + string.Empty))
                         {
                             NeedAndUpdate = true;
                         }
@@ -281,6 +291,11 @@ namespace 升级程序
         private void WcHttp_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
             ((WebClient)sender).DownloadProgressChanged -= WcHttp_DownloadProgressChanged;//完成后不再计入迟到的进度
+            if (e.Error != null || e.Cancelled)
+            {
+                this.NewTitle = this.BaseTitle + "升级失败，代码为2，请关闭重试";//下载失败，不写文件，停在这里
+                return;
+            }
             File.WriteAllBytes(TempFile, e.Result);//创建文件 并将指定字节写入
             this.ThisLength += TempLength;
             this.XArr_Index++;

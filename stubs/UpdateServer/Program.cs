@@ -62,7 +62,7 @@ namespace UpdateServer
             {
                 FileInfo FI = new FileInfo(file);
                 JSON.JObject xRow = new JSON.JObject();
-                xRow["rawurl"] = JSON.ToJs(file.Substring(root.Length).Replace(Path.DirectorySeparatorChar, '/'));
+                xRow["rawurl"] = file.Substring(root.Length).Replace(Path.DirectorySeparatorChar, '/');
                 xRow["length"] = FI.Length;
                 xRow["last"] = FI.LastWriteTime;
                 string extName = FI.Extension.ToLower();

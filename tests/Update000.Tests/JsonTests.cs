@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using CYLARIO;
 using Xunit;
 
@@ -10,7 +11,7 @@ namespace Update000.Tests
         [Fact]
         public void ParseReadsNestedObjectsArraysAndValues()
         {
-            JSON j = JSON.Parse("x = { \"Name\":'a\\\"b\\n\\x41\\u4E2D\\q', bare : 12, list:[1,\"two\", {\"k\":\"v\"}, [3]], obj:{\"ID\":\"7\"} }");
+            JSON j = JSON.Parse("x = { \"Name\":'a\\\"b\\n\\x41\\u4E2D\\q', bare : 12 , list:[1 ,\"two\", {\"k\":\"v\"}, [3]], obj:{\"ID\":\"7\"} }");
             Assert.Null(j.Error);
             Assert.False(j.IsArray);
             Assert.Equal("a\"b\nA中\\q", j["name"]);
@@ -40,15 +41,20 @@ namespace Update000.Tests
         {
             string odd = "q\"uote\\ back'n\nnew\ttab\r";
             JSON.JObject o = new JSON.JObject();
-            o["text"] = JSON.ToJs(odd);
+            o["text"] = odd;
             o["n"] = 5;
+            o["d"] = 1.5;
             o["ok"] = true;
             o["when"] = new DateTime(2026, 1, 2, 3, 4, 5);
             o["none"] = null;
             o["arr"] = JSON.Parse("[\"a\",{\"b\":\"c\"}]");
-            Assert.Equal("{\"text\":" + JSON.GetJsonValue(JSON.ToJs(odd)) + ",\"n\":5,\"ok\":true,\"when\":\"2026-01-02 03:04:05\",\"none\":\"\",\"arr\":[\"a\",{\"b\":\"c\"}]}", o.ToString());
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            string text = o.ToString();
+            CultureInfo.CurrentCulture = culture;
+            Assert.Equal("{\"text\":\"" + JSON.ToJs(odd) + "\",\"n\":5,\"d\":1.5,\"ok\":true,\"when\":\"2026-01-02 03:04:05\",\"none\":\"\",\"arr\":[\"a\",{\"b\":\"c\"}]}", text);
 
-            JSON back = JSON.Parse(o.ToString());
+            JSON back = JSON.Parse(text);
             Assert.Null(back.Error);
             Assert.Equal(odd, back["text"]);
             Assert.Equal("5", back["n"]);

@@ -147,14 +147,31 @@ namespace Update000.Tests
             form.DoUpdateFile_Run();
             WaitFor(() => form.TimeRunIndex == 20);
             Assert.True(Holds("/lib.dll", newLib));
+            Assert.DoesNotContain(AppDomain.CurrentDomain.GetAssemblies(), a => !a.IsDynamic && a.Location.StartsWith(AppDir));
         }
 
         [Fact]
-        public void ListThatIsNoArrayEndsInFailure()
+        public void FailedListOrDownloadEndsInFailure()
         {
             Write(ServerDir, "/list.json", "{\"rawurl\":\"/a.txt\"}", DateTime.Now);
             SetWebRoot(Url + "?/list.json");
             FrmMain form = new FrmMain();
+            form.Show();
+            WaitFor(() => form.Text.EndsWith("请关闭重试"));
+            Stopwatch sw = Stopwatch.StartNew();
+            WaitFor(() => sw.ElapsedMilliseconds > 1000);
+            Assert.Equal("在线升级 - 升级失败，代码为1，请关闭重试", form.Text);
+            form.Close();
+
+            Write(ServerDir, "/list.json", "[{\"rawurl\":\"/missing.txt\",\"length\":3,\"last\":\"2000-01-01\"}]", DateTime.Now);
+            form = new FrmMain();
+            form.Show();
+            WaitFor(() => form.Text.EndsWith("请关闭重试"));
+            Assert.Equal("在线升级 - 升级失败，代码为2，请关闭重试", form.Text);
+            form.Close();
+
+            SetWebRoot("http://127.0.0.1:1/");
+            form = new FrmMain();
             form.Show();
             WaitFor(() => form.Text.EndsWith("请关闭重试"));
             Assert.Equal("在线升级 - 升级失败，代码为1，请关闭重试", form.Text);
