@@ -459,8 +459,8 @@ namespace CYLARIO
                         {
                             state = 2;
                             // Unquoted elements keep every character up to ',' or ']', including
-                            // inner spaces but not trailing ones, and are stored as strings. Numbers and true, false or
-                            // null are never converted.
+                            // inner spaces but not trailing ones, and are stored as strings. Numbers
+                            // and true, false or null are never converted.
                             kb.Append(c);
                         }
                         //==========================================非字符串的读取
