@@ -141,15 +141,15 @@ namespace CYLARIO
         #region IEnumerable 成员
 
         /// <summary>
-        /// Relies on IsArray matching the concrete type. IsArray is set only in the constructors,
-        /// so changing it by hand makes this cast return null.
+        /// IsArray picks the list. It is set only in the constructors; changed by hand, it picks a
+        /// list that the type never fills.
         /// </summary>
         IEnumerator IEnumerable.GetEnumerator()
         {
             if (this.IsArray)
-                return (this as JArray).ArrayData.GetEnumerator();
+                return this.ArrayData.GetEnumerator();
             else
-                return (this as JObject).Data.GetEnumerator();
+                return this.Data.GetEnumerator();
         }
 
         #endregion
