@@ -399,7 +399,7 @@ namespace CYLARIO
                             kb.Clear();
                         else if (c == ']')
                         {
-                            this.IEnd = i; ;
+                            this.IEnd = i;
                             return;
                         }
                         //==========================================是否是数组开始或数据结束。
@@ -645,7 +645,7 @@ namespace CYLARIO
                         { }//什么都不做；
                         else if (c == '}') //提前读取结束
                         {
-                            this.IEnd = i; ;
+                            this.IEnd = i;
                             return;
                         }
                         else if (c == ':')//提前读取结束,读到冒号后，说明不应该有key，不是数字，就是字母。
