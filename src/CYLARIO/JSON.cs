@@ -1013,12 +1013,12 @@ namespace CYLARIO
             {
                 get
                 {
-                    Object[] keys = new Object[Data.Count];
+                    Object[] values = new Object[Data.Count];
                     for (int i = 0; i < Data.Count; i++)
                     {
-                        keys[i] = this.Data[i].Value;
+                        values[i] = this.Data[i].Value;
                     }
-                    return keys;
+                    return values;
                 }
             }
 
