@@ -204,7 +204,7 @@ namespace 升级程序
                 return;
             }
 
-            DateTime Create = DateTime.Parse(xRow["last"]?.ToString() + string.Empty);
+            DateTime LastWrite = DateTime.Parse(xRow["last"]?.ToString() + string.Empty);
             string reflName = xRow["rawurl"]?.ToString() + string.Empty;
             TempLength = JSON.ToInt(xRow["length"], 0);
             TempFile = this.BasePath + reflName.Replace("/", "\\");
@@ -223,7 +223,7 @@ namespace 升级程序
             {
                 NeedAndUpdate = true;
             }
-            if (!NeedAndUpdate && Create > FI.LastWriteTime)
+            if (!NeedAndUpdate && LastWrite > FI.LastWriteTime)
             {
                 NeedAndUpdate = true;
             }
