@@ -205,12 +205,12 @@ namespace 升级程序
             }
 
             DateTime LastWrite = DateTime.Parse(xRow["last"]?.ToString() + string.Empty);
-            string reflName = xRow["rawurl"]?.ToString() + string.Empty;
+            string rawUrl = xRow["rawurl"]?.ToString() + string.Empty;
             TempLength = JSON.ToInt(xRow["length"], 0);
-            TempFile = this.BasePath + reflName.Replace("/", "\\");
+            TempFile = this.BasePath + rawUrl.Replace("/", "\\");
             if (!this.IsInsideBasePath(TempFile))
             {
-                this.NewTitle = this.BaseTitle + "跳过" + reflName;
+                this.NewTitle = this.BaseTitle + "跳过" + rawUrl;
                 this.ThisLength += TempLength;
                 this.XArr_Index++;
                 this.TimeRunIndex = 20;
@@ -243,7 +243,7 @@ namespace 升级程序
             }
             if (NeedAndUpdate)
             {
-                this.NewTitle = this.BaseTitle + "替换" + reflName;
+                this.NewTitle = this.BaseTitle + "替换" + rawUrl;
                 if (this.WcHttp != null)
                 {
                     try
@@ -260,12 +260,12 @@ namespace 升级程序
                 }
                 WcHttp.DownloadDataCompleted += new DownloadDataCompletedEventHandler(WcHttp_DownloadDataCompleted);
                 WcHttp.DownloadProgressChanged += new DownloadProgressChangedEventHandler(WcHttp_DownloadProgressChanged);
-                WcHttp.DownloadDataAsync(new Uri(Program.WebRoot + "?" + reflName));
+                WcHttp.DownloadDataAsync(new Uri(Program.WebRoot + "?" + rawUrl));
 
             }
             else
             {
-                this.NewTitle = this.BaseTitle + "跳过" + reflName;
+                this.NewTitle = this.BaseTitle + "跳过" + rawUrl;
                 this.ThisLength += TempLength;
                 this.XArr_Index++;
                 this.TimeRunIndex = 20;
